@@ -1,0 +1,18 @@
+using System;
+using System.Data.OleDb;
+using System.Web;
+
+namespace RalroZo.FilesNet
+{
+	public class FilesLastErrors : FilesPage
+	{
+		protected void Page_Init(object sender, EventArgs e)
+		{
+			CheckLogin();
+		}
+		protected void Page_Load(object sender, EventArgs e)
+		{
+			LoadSkin();
+		}
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Data.OleDb;
+
+namespace RalroZo.FilesNet
+{
+	public class FilesOper : FilesPage
+	{
+		protected void Page_Init(object sender, EventArgs e)
+		{
+			CheckLogin();
+		}
+		protected void Page_Load(object sender, EventArgs e)
+		{
+			LoadSkin();
+		}
+	}
+}
