@@ -24,6 +24,13 @@ namespace RalroZo.FilesNet
             return CreateDirectory(strTargetPath, 0);
         }
 
+        //创建目录，失败时抛出异常
+        internal static void Mkdir(String strPath)
+        {
+            if (!TryCreateDirectory(strPath))
+                throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+        }
+
         //复制目录，返回复制的文件数
         internal static long Copy(String strSourcePath, String strTargetPath)
         {
