@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="RalroZo.FilesNet.FilesEdit" %>
+<%@ Page Language="C#" Inherits="RalroZo.FilesNet.FilesEdit" ValidateRequest="false" %>

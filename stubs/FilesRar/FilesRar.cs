@@ -30,7 +30,8 @@ static class FilesRar
 		int rc = BsdTar(entries.ToArray());
 		if (rc == 0)
 		{
-			File.Copy(tmp, archive, true);
+			using (FileStream from = File.OpenRead(tmp), to = File.Create(archive))
+				from.CopyTo(to);
 		}
 		File.Delete(tmp);
 		return rc;

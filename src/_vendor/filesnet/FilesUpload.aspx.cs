@@ -170,7 +170,7 @@ public class UCFilesUpload : Skins
 
 						oDSubRow = oDTable.NewRow();
 						oDSubRow["sourceFile"] = hPostedFile.FileName;
-						oDSubRow["destFile"] = m_CurrentPath+Str.GetExtName(hPostedFile.FileName.Replace('/','\\'),'\\');
+						oDSubRow["destFile"] = m_CurrentPath+System.IO.Path.GetFileName(filename);
 						try
 						{
 							hPostedFile.SaveAs(filename);

@@ -10,7 +10,7 @@ namespace RalroZo.FilesNet
 		protected void Page_Load(object sender, EventArgs e)
 		{
 			Session.Remove("FilesUserInfo");
-			Session.Remove("FilesSelCont");
+			Session.Remove("FilesSubCont");
 			LoadSkin();
 		}
 	}
