@@ -229,6 +229,9 @@ public class UCFilesOper : Skins
 								_oFileInfo.Create().Close();
 							}
                         }
+                        catch (System.Threading.ThreadAbortException)
+                        {
+                        }
                         catch(Exception ex)
                         {
                             StoreException(ex);
