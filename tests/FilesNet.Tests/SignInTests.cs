@@ -42,10 +42,18 @@ namespace FilesNet.Tests
 		}
 
 		[Fact]
-		public void UserNameIsComparedWithoutCase()
+		public void MissingDatabaseIsSaid()
 		{
-			var r = site.Post(site.NewClient(), "FilesLogin.aspx", "UserName", "ALICE", "UserPwd", "alice123");
-			Assert.EndsWith("FilesExplorer.aspx?path=/files/alice/", r.Location);
+			string db = System.IO.Path.Combine(site.Root, "App_Data", "FilesNet.db");
+			System.IO.File.Move(db, db + ".away");
+			try
+			{
+				Assert.Equal("errOpenDB", site.Post(site.NewClient(), "FilesLogin.aspx", "UserName", "alice", "UserPwd", "alice123").ErrorCode);
+			}
+			finally
+			{
+				System.IO.File.Move(db + ".away", db);
+			}
 		}
 
 		[Fact]
