@@ -75,6 +75,7 @@ namespace FilesNet.Tests
 		[Fact]
 		public void SkinSwitchSetsTheCookieWithinTheListedSkins()
 		{
+			Assert.Contains("FilesSkinSet.aspx?act=setSkin&amp;id=1\">皮肤:测试", site.Get(site.SignIn("admin", "admin888"), "FilesExplorer.aspx").Body);
 			var cookies = new CookieContainer();
 			var client = site.NewClient(cookies);
 			var request = new HttpRequestMessage(HttpMethod.Get, "FilesSkinSet.aspx?act=setSkin&id=7");

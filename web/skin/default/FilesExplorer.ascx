@@ -22,7 +22,7 @@ function oper(act, a) {
 <a href="FilesUserConfig.aspx">我的资料</a>
 <spb:SpbPanel id="FilesUserManage" runat="server"><a href="FilesUser.aspx">用户管理</a> <a href="FilesLastErrors.aspx">最近错误</a></spb:SpbPanel>
 <spb:SpbPanel id="FilesCmdExec" runat="server"><a href="FilesCmdExec.aspx?path=<%= Str.UrlEnc(CurrentPath) %>">命令</a></spb:SpbPanel>
-<a href="FilesSkinSet.aspx?act=setSkin&amp;id=0">默认皮肤</a>
+<% string[] skinList = System.Configuration.ConfigurationManager.AppSettings["FilesSkins"].Split(';'); for (int i = 0; i < skinList.Length; i++) { %><a href="FilesSkinSet.aspx?act=setSkin&amp;id=<%= i %>">皮肤:<%= Server.HtmlEncode(skinList[i].Split('|')[0]) %></a><% } %>
 <a href="FilesLoginOut.aspx">退出</a>
 </div>
 <div class="box">
