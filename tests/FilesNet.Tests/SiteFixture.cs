@@ -51,7 +51,14 @@ namespace FilesNet.Tests
 			_site.ErrorDataReceived += (s, e) => { lock (_log) _log.AppendLine(e.Data); };
 			_site.BeginOutputReadLine();
 			_site.BeginErrorReadLine();
-			WaitFor(() => Get(NewClient(), "FilesLogin.aspx").Status == HttpStatusCode.OK, 120, "the site to start");
+			try
+			{
+				WaitFor(() => Get(NewClient(), "FilesLogin.aspx").Status == HttpStatusCode.OK, 120, "the site to start");
+			}
+			catch (Exception e)
+			{
+				lock (_log) throw new Exception("start.sh said:\n" + _log, e);
+			}
 
 			// alice: normal user inside /files/alice/ (txt and rar only, 1 KB uploads, 2 files a page); reader: read-only
 			Sql("insert into FilesUser values ('alice','" + Md5("alice123") + "',0,'txt|rar','/files/alice/','/files/alice/',1024,2,2);" +
@@ -67,8 +74,6 @@ namespace FilesNet.Tests
 			}
 			Directory.Delete(Root, true);
 		}
-
-		public string Log { get { lock (_log) return _log.ToString(); } }
 
 		public static string Md5(string s)
 		{
