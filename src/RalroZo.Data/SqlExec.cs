@@ -83,7 +83,7 @@ namespace RalroZo.FilesNet.Data
 		{
 			connectionString = "";
 			connection = new SqlConnection();
-			autoClose = false;
+			autoClose = true;
 			command = connection.CreateCommand();
 		}
 
@@ -320,6 +320,10 @@ namespace RalroZo.FilesNet.Data
         /// </returns>
         public bool BeginTrans()
         {
+            if (transactionStarted)
+            {
+                return false;
+            }
             try
             {
                 transaction = connection.BeginTransaction();
@@ -384,8 +388,15 @@ namespace RalroZo.FilesNet.Data
                 }
                 else
                 {
-                    transaction.Commit();
-                    result = true;
+                    try
+                    {
+                        transaction.Commit();
+                        result = true;
+                    }
+                    catch (Exception e)
+                    {
+                        SavingDatabaseException(e);
+                    }
                 }
                 command.Transaction = null;
                 transactionStarted = false;

@@ -90,6 +90,12 @@ namespace FilesNet.Tests
 			var part = new Reply(alice.SendAsync(request).Result);
 			Assert.Equal(HttpStatusCode.PartialContent, part.Status);
 			Assert.Equal("d.txt", part.Body);
+
+			request = new HttpRequestMessage(HttpMethod.Get, "FilesDown.aspx?key=/files/alice/down/d.txt");
+			request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(0, null);
+			part = new Reply(alice.SendAsync(request).Result);
+			Assert.Equal(HttpStatusCode.PartialContent, part.Status);
+			Assert.Equal("bytes 0-12/13", part.Message.Content.Headers.ContentRange.ToString());
 		}
 
 		[Fact]
@@ -100,6 +106,7 @@ namespace FilesNet.Tests
 			Assert.Equal("errPath", site.Get(alice, "FilesDown.aspx?key=/files/alice/").ErrorCode);
 			Assert.Equal("errPath", site.Get(alice, "FilesDown.aspx?key=c:/x.txt").ErrorCode);
 			Assert.Equal("noFileAuthorization", site.Get(alice, "FilesDown.aspx?key=/files/bob/b.txt").ErrorCode);
+			Assert.Equal("errPath", site.Get(alice, "FilesDown.aspx?key=/files/alice/../bob/b.txt").ErrorCode);
 			Assert.Equal("errFilePath", site.Get(alice, "FilesDown.aspx?key=/files/alice/gone.txt").ErrorCode);
 		}
 
@@ -123,6 +130,9 @@ namespace FilesNet.Tests
 			Assert.Equal("errPath", site.Get(alice, "FilesEdit.aspx?key=/files/alice/../bob/b.txt").ErrorCode);
 			Assert.Equal("noFileAuthorization", site.Get(alice, "FilesEdit.aspx?key=/files/bob/b.txt").ErrorCode);
 			Assert.Equal("fileNotExist", site.Get(alice, "FilesEdit.aspx?key=/files/alice/gone.txt").ErrorCode);
+			MakeFiles("/files/alice/edit/", "page.aspx");
+			Assert.Equal("errFileType", site.Post(alice, "FilesEdit.aspx", "act", "saveEdit", "key", "/files/alice/edit/page.aspx", "fileCont", "x").ErrorCode);
+			Assert.Equal("text of page.aspx", File.ReadAllText(site.PathOf("/files/alice/edit/page.aspx")));
 			var reader = site.SignIn("reader", "reader123");
 			Assert.Equal("noFileAuthorization", site.Post(reader, "FilesEdit.aspx", "act", "saveEdit", "key", "/files/bob/b.txt", "fileCont", "x").ErrorCode);
 			Assert.Equal("text of b.txt", File.ReadAllText(site.PathOf("/files/bob/b.txt")));
@@ -164,6 +174,12 @@ namespace FilesNet.Tests
 			Assert.Equal("noDirAuthorization", site.Get(alice, "FilesOper.aspx?path=/files/bob/&act=creFile&key=x.txt").ErrorCode);
 			Assert.Equal("noFileAuthorization", site.Get(site.SignIn("reader", "reader123"), "FilesOper.aspx?path=/files/&act=creFile&key=x.txt").ErrorCode);
 			Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(site.PathOf("/files/alice/rules/")).Select(Path.GetFileName).OrderBy(n => n));
+
+			MakeFiles("/files/bob/", "b.txt");
+			MakeFiles("/files/alice/rules/", "bob/");
+			site.Post(alice, "FilesOper.aspx?path=/files/alice/", "act", "copy", "SubFile", "../bob/b.txt");
+			site.Post(alice, "FilesOper.aspx?path=/files/alice/rules/d/", "act", "paste");
+			Assert.False(File.Exists(site.PathOf("/files/alice/rules/bob/b.txt")));
 		}
 
 		[Fact]

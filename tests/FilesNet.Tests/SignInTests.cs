@@ -31,7 +31,11 @@ namespace FilesNet.Tests
 			Assert.EndsWith("FilesExplorer.aspx?path=/files/alice/", r.Location);
 			var cookie = cookies.GetCookies(new Uri(site.BaseUrl))["RalroZoFilesNetInfo"];
 			Assert.Contains("SpbUserPwd=" + SiteFixture.Md5("alice123"), cookie.Value);
+			Assert.True(cookie.HttpOnly);
 			Assert.Equal(HttpStatusCode.OK, site.Get(client, "FilesExplorer.aspx?path=/files/alice/").Status);
+
+			Assert.EndsWith("/FilesUser.aspx?p=2", site.Post(site.NewClient(), "FilesLogin.aspx?ref=FilesUser.aspx%3Fp%3D2", "UserName", "alice", "UserPwd", "alice123").Location);
+			Assert.EndsWith("FilesExplorer.aspx?path=/files/alice/", site.Post(site.NewClient(), "FilesLogin.aspx?ref=http%3A%2F%2Fexample.com%2F", "UserName", "alice", "UserPwd", "alice123").Location);
 		}
 
 		[Fact]

@@ -69,29 +69,29 @@ namespace FilesNet.Tests
 		[Fact]
 		public void PackAFolderThenUnpackTheArchiveElsewhere()
 		{
-			Directory.CreateDirectory(site.PathOf("/files/rar/src/in/"));
-			Directory.CreateDirectory(site.PathOf("/files/rar/dst/"));
-			System.IO.File.WriteAllText(site.PathOf("/files/rar/src/a.txt"), "a");
-			System.IO.File.WriteAllText(site.PathOf("/files/rar/src/in/b.txt"), "b");
+			Directory.CreateDirectory(site.PathOf("/files/rar/src dir/in/"));
+			Directory.CreateDirectory(site.PathOf("/files/rar/dst dir/"));
+			System.IO.File.WriteAllText(site.PathOf("/files/rar/src dir/a.txt"), "a");
+			System.IO.File.WriteAllText(site.PathOf("/files/rar/src dir/in/b.txt"), "b");
 			var admin = site.SignIn("admin", "admin888");
-			Assert.Contains("压缩任务已开始", site.Get(admin, "FilesOper.aspx?act=rar&path=/files/rar/src/&key=p.rar").Body);
-			string archive = site.PathOf("/files/rar/src/p.rar");
+			Assert.Contains("压缩任务已开始", site.Get(admin, "FilesOper.aspx?act=rar&path=/files/rar/src%20dir/&key=p.rar").Body);
+			string archive = site.PathOf("/files/rar/src dir/p.rar");
 			SiteFixture.WaitFor(() => ZipNames(archive).SequenceEqual(new[] { "a.txt", "in/", "in/b.txt" }), 30, "the archive");
 
-			System.IO.File.Copy(archive, site.PathOf("/files/rar/dst/p.rar"));
+			System.IO.File.Copy(archive, site.PathOf("/files/rar/dst dir/p.rar"));
 			Assert.Equal("noRarExtAuthorization", site.Post(site.SignIn("alice", "alice123"), "FilesOper.aspx?path=/files/alice/", "act", "ext", "SubFile", "p.rar").ErrorCode);
-			site.Post(admin, "FilesOper.aspx?path=/files/rar/dst/", "act", "ext", "SubFile", "p.rar");
-			SiteFixture.WaitFor(() => System.IO.File.ReadAllText(site.PathOf("/files/rar/dst/in/b.txt")) == "b", 30, "the unpacked files");
+			site.Post(admin, "FilesOper.aspx?path=/files/rar/dst dir/", "act", "ext", "SubFile", "p.rar");
+			SiteFixture.WaitFor(() => System.IO.File.ReadAllText(site.PathOf("/files/rar/dst dir/in/b.txt")) == "b", 30, "the unpacked files");
 		}
 
 		[Fact]
 		public void AdminUploadUnpacksArchivesWhenAsked()
 		{
-			Directory.CreateDirectory(site.PathOf("/files/uprar/"));
+			Directory.CreateDirectory(site.PathOf("/files/up rar/"));
 			var admin = site.SignIn("admin", "admin888");
-			Assert.Contains("name=\"RarExtract\"", site.Get(admin, "FilesUpload.aspx?path=/files/uprar/").Body);
-			Upload(admin, "/files/uprar/", true, Tuple.Create("z.rar", Zip("z1.txt", "sub/z2.txt")));
-			SiteFixture.WaitFor(() => System.IO.File.ReadAllText(site.PathOf("/files/uprar/sub/z2.txt")) == "in sub/z2.txt", 30, "the unpacked upload");
+			Assert.Contains("name=\"RarExtract\"", site.Get(admin, "FilesUpload.aspx?path=/files/up%20rar/").Body);
+			Upload(admin, "/files/up rar/", true, Tuple.Create("z.rar", Zip("z1.txt", "sub/z2.txt")));
+			SiteFixture.WaitFor(() => System.IO.File.ReadAllText(site.PathOf("/files/up rar/sub/z2.txt")) == "in sub/z2.txt", 30, "the unpacked upload");
 		}
 	}
 }

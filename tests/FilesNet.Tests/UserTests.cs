@@ -113,8 +113,13 @@ namespace FilesNet.Tests
 				"MaxFileSize", "2", "DirPageSize", "5", "FilePageSize", "5", "UserPwd", "carol456", "UserPwdOld", "wrong12" };
 			Assert.Contains("修改资料失败", site.Post(carol, "FilesUserConfig.aspx", fields).Body);
 			fields[fields.Length - 1] = "carol123";
+			fields[7] = "/other/";
+			Assert.Contains("用户默认目录必须是用户管理目录的一部分", site.Post(carol, "FilesUserConfig.aspx", fields).Body);
+			fields[7] = "/files/carol/";
+			fields[9] = "500";
 			Assert.Contains("修改资料成功！请牢记您的新密码", site.Post(carol, "FilesUserConfig.aspx", fields).Body);
 			Assert.Contains("当前目录：<b>/files/carol/</b>", site.Get(carol, "FilesExplorer.aspx").Body);
+			Assert.Contains("name=\"MaxFileSize\" readonly size=\"8\" value=\"2\"", site.Get(carol, "FilesUserConfig.aspx").Body);
 			Assert.Equal("errLoginIn", site.Post(site.NewClient(), "FilesLogin.aspx", "UserName", "carol", "UserPwd", "carol123").ErrorCode);
 			site.SignIn("carol", "carol456");
 		}

@@ -202,6 +202,10 @@ namespace RalroZo.FilesNet
 				{
 					_FormItemErrInfo = "您填写的用户默认目录不正确，请仔细检查！";
 				}
+				else if (string.Compare(_UserInfo["UserRootDir"],0,_UserDefaultDir,0,_UserInfo["UserRootDir"].Length,true)!=0)
+				{
+					_FormItemErrInfo = "用户默认目录必须是用户管理目录的一部分！";
+				}
 				else
 				{
 					string strSQL;
@@ -211,7 +215,7 @@ namespace RalroZo.FilesNet
 						"update FilesUser set " +
 						"SpbUserPwd='"	+FormsAuthentication.HashPasswordForStoringInConfigFile(_UserPwd,"MD5")+"'," +
 						"UserDefaultDir='"+ _UserDefaultDir.Replace("'","''")	+"'," +
-						"UserMaxFileSize="+ _UserMaxFileSize	+"," +
+						"UserMaxFileSize="+ (_UserInfo["SpbUserGrade"]=="1"? _UserMaxFileSize.ToString() : "UserMaxFileSize")	+"," +
 						"UserDirPageSize="+ _UserDirPageSize	+"," +
 						"UserFilePageSize="+ _UserFilePageSize +" " +
 						"where " +
@@ -220,7 +224,7 @@ namespace RalroZo.FilesNet
 						:
 						"update FilesUser set " +
 						"UserDefaultDir='"+ _UserDefaultDir.Replace("'","''")	+"'," +
-						"UserMaxFileSize="+ _UserMaxFileSize	+"," +
+						"UserMaxFileSize="+ (_UserInfo["SpbUserGrade"]=="1"? _UserMaxFileSize.ToString() : "UserMaxFileSize")	+"," +
 						"UserDirPageSize="+ _UserDirPageSize	+"," +
 						"UserFilePageSize="+ _UserFilePageSize +" " +
 						"where " +

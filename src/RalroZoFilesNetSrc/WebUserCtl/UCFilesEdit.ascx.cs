@@ -65,6 +65,8 @@ namespace RalroZo.FilesNet
 				ShowErrorInfo("errPath");
 			if( Str.Fix(userInfo["SpbUserGrade"],0) != 1 && fileKey.ToLower().IndexOf(userInfo["UserRootDir"].ToLower()) != 0 )
 				ShowErrorInfo("noFileAuthorization");
+			if( bSave && Str.Fix(userInfo["SpbUserGrade"],0) != 1 && !Str.CheckFileType(userInfo["UserFileType"],fileKey) )
+				ShowErrorInfo("errFileType");
 
 			string filePath = Request.MapPath(fileKey);
 			if( !File.Exists(filePath) )

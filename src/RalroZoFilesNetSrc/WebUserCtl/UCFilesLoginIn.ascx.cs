@@ -33,6 +33,9 @@ namespace RalroZo.FilesNet
 				else
 					refUrl = "FilesExplorer.aspx" ;
 			}
+			Uri refUri ;
+			if( !Uri.TryCreate(Request.Url, refUrl, out refUri) || refUri.GetLeftPart(UriPartial.Authority) != Request.Url.GetLeftPart(UriPartial.Authority) || refUrl.IndexOf('\\') > -1 )
+				refUrl = "FilesExplorer.aspx" ;
 
 			bool bCodeValidate = ConfigurationSettings.AppSettings["EnableLoginCode"] == "1" ;
 
@@ -61,6 +64,7 @@ namespace RalroZo.FilesNet
 								HttpCookie cookie1 = new HttpCookie("RalroZoFilesNetInfo");
 								cookie1["SpbUserId"] = cDr["SpbUserID"].ToString() ;
 								cookie1["SpbUserPwd"] = cDr["SpbUserPwd"].ToString();
+								cookie1.HttpOnly = true ;
 								Response.Cookies.Add(cookie1);
 
 								NameValueCollection cTm = new NameValueCollection() ;

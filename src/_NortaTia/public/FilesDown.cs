@@ -19,7 +19,7 @@ namespace RalroZo.FilesNet
 		{
 			string sFileDir=Request.QueryString["key"];
 			if(sFileDir==null || sFileDir.Trim()=="" || sFileDir.IndexOf(':')>-1 || sFileDir.IndexOf('\\')>-1 || sFileDir.IndexOf('<')>-1
-				|| sFileDir.IndexOf('>')>-1 || sFileDir.IndexOf('|')>-1 || sFileDir.IndexOf('"')>-1 || sFileDir.IndexOf('?')>-1 || sFileDir.IndexOf('*')>-1 || sFileDir[sFileDir.Length-1]=='/'){
+				|| sFileDir.IndexOf('>')>-1 || sFileDir.IndexOf('|')>-1 || sFileDir.IndexOf('"')>-1 || sFileDir.IndexOf('?')>-1 || sFileDir.IndexOf('*')>-1 || sFileDir[sFileDir.Length-1]=='/' || Array.IndexOf(sFileDir.Split('/'),"..")>-1){
 				ShowErrorInfo("errPath");
 			}
 			else{

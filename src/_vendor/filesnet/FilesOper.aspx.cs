@@ -228,6 +228,10 @@ public class UCFilesOper : Skins
 							{
 								_oFileInfo.Create().Close();
 							}
+							if (_SetReadOnly == true)
+							{
+								_oDirectoryInfo.Attributes = _DirAttributes;
+							}
                         }
                         catch (System.Threading.ThreadAbortException)
                         {
@@ -281,7 +285,7 @@ public class UCFilesOper : Skins
 				case "rar":
 					try
 					{
-						Process _oProcess = Process.Start(Request.MapPath("FilesRar.exe"),"a -r -- "+Request.MapPath(m_CurPath)+Path.DirectorySeparatorChar+m_KeyStr+" "+Request.MapPath(m_CurPath));
+						Process _oProcess = Process.Start(Request.MapPath("FilesRar.exe"),"a -r -- \""+Request.MapPath(m_CurPath)+Path.DirectorySeparatorChar+m_KeyStr+"\" \""+Request.MapPath(m_CurPath)+"\"");
                         _oProcess.Close();
                         _oProcess.Dispose();
 					}
@@ -317,8 +321,8 @@ public class UCFilesOper : Skins
                     case "cut":
                         NameValueCollection _oSessionValue = new NameValueCollection();
                         _oSessionValue["SourcePath"] = m_CurPath;
-                        _oSessionValue["SubDir"] = Request.Form["SubDir"];
-                        _oSessionValue["SubFile"] = Request.Form["SubFile"];
+                        _oSessionValue["SubDir"] = Str.IsRightName(Request.Form["SubDir"]) ? Request.Form["SubDir"] : null;
+                        _oSessionValue["SubFile"] = Str.IsRightName(Request.Form["SubFile"]) ? Request.Form["SubFile"] : null;
                         _oSessionValue["act"] = Request.Form["act"];
                         Session["FilesSubCont"] = _oSessionValue;
                         break;
@@ -357,7 +361,7 @@ public class UCFilesOper : Skins
                                     {
                                         try
                                         {
-                                            if (! File.Exists(Request.MapPath(m_CurPath+_sSubFileSource[i])))
+                                            if (! File.Exists(Request.MapPath(m_CurPath+_sSubFileSource[i].Replace("ec",",").Replace("es","e"))))
                                             {
                                                 File.Copy(Request.MapPath(_oSessionValue["SourcePath"]+_sSubFileSource[i].Replace("ec",",").Replace("es","e")),Request.MapPath(m_CurPath+_sSubFileSource[i].Replace("ec",",").Replace("es","e")));
                                             }
@@ -502,7 +506,7 @@ public class UCFilesOper : Skins
                                         m_SourcePath = Request.MapPath(m_CurPath+_sSubFileSource[i].Replace("ec",",").Replace("es","e"));
                                         if (m_SourcePath.Substring(m_SourcePath.Length-4,4).ToLower()==".rar")
                                         {
-											_ProcessInfo.Arguments = "x -p- -o+ -- "+m_SourcePath+" "+Request.MapPath(m_CurPath);
+											_ProcessInfo.Arguments = "x -p- -o+ -- \""+m_SourcePath+"\" \""+Request.MapPath(m_CurPath)+"\"";
 											_oProcess.Start();
                                             _oProcess.Close();
                                         }

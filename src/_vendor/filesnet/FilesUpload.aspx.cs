@@ -105,6 +105,7 @@ public class UCFilesUpload : Skins
 		if (Str.Fix(m_UserSession["SpbUserGrade"],0)!=1 && m_CurrentPath.ToLower().IndexOf(m_UserSession["UserRootDir"].ToLower())!=0)
 		{
 			ShowErrorInfo("noDirAuthorization");
+			return;
 		}
 		#endregion
 
@@ -190,7 +191,7 @@ public class UCFilesUpload : Skins
 						{
 							try
 							{
-								_ProcessInfo.Arguments="x -p- -o+ -- "+filename+" "+Request.MapPath(m_CurrentPath);
+								_ProcessInfo.Arguments="x -p- -o+ -- \""+filename+"\" \""+Request.MapPath(m_CurrentPath)+"\"";
 								_oProcess.Start();
 								_oProcess.Close();
 							}

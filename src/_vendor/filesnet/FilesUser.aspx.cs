@@ -137,6 +137,9 @@ public class UCFilesUser : Skins
 					if (iRet > -1)
 					{
 						m_SiUserCount = m_SiUserCount-iRet;
+						Application.Lock();
+						Application["FilesUserCount"] = m_SiUserCount;
+						Application.UnLock();
 						Response.Write("<!--删除用户数："+iRet+" 人-->\r\n");
 					}
 				}

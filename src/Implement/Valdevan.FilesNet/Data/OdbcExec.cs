@@ -127,7 +127,7 @@ namespace RalroZo.FilesNet.Data
         {
             myConnectionString = "";
             myConnection = new System.Data.Odbc.OdbcConnection();
-            this.myblnSelfCreatedConnection = false;
+            this.myblnSelfCreatedConnection = true;
             this.myCommand = myConnection.CreateCommand();
         }
         /// <summary>
@@ -375,6 +375,10 @@ namespace RalroZo.FilesNet.Data
         /// </summary>
         public bool BeginTrans()
         {
+            if (myBoolTransact)
+            {
+                return false;
+            }
             try
             {
                 myTransaction = myConnection.BeginTransaction();
@@ -434,8 +438,15 @@ namespace RalroZo.FilesNet.Data
                 else
                 {
                     // 提交事务
-                    myTransaction.Commit();
-                    executeresult = true;
+                    try
+                    {
+                        myTransaction.Commit();
+                        executeresult = true;
+                    }
+                    catch (Exception exce)
+                    {
+                        HandleException(exce);
+                    }
                 }
                 myCommand.Transaction = null;
                 myBoolTransact = false;

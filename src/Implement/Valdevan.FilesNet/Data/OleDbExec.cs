@@ -124,7 +124,7 @@ namespace RalroZo.FilesNet.Data
         {
             this.myConnectionString = "";
             this.myConnection = new System.Data.OleDb.OleDbConnection();
-            this.myblnSelfCreatedConnection = false;
+            this.myblnSelfCreatedConnection = true;
             this.myCommand = myConnection.CreateCommand();
         }
         /// <summary>
@@ -377,6 +377,10 @@ namespace RalroZo.FilesNet.Data
         /// </summary>
         public bool BeginTrans()
         {
+            if (myBoolTransact)
+            {
+                return false;
+            }
             try
             {
                 myTransaction = myConnection.BeginTransaction();
@@ -436,8 +440,15 @@ namespace RalroZo.FilesNet.Data
                 else
                 {
                     // 提交事务
-                    myTransaction.Commit();
-                    executeresult = true;
+                    try
+                    {
+                        myTransaction.Commit();
+                        executeresult = true;
+                    }
+                    catch (Exception exce)
+                    {
+                        HandleException(exce);
+                    }
                 }
                 this.myCommand.Transaction = null;
                 this.myBoolTransact = false;
