@@ -69,6 +69,7 @@ namespace FilesNet.Tests
 			Assert.DoesNotContain(codes, c => !r.Body.Contains("\t" + c + ": \""));
 			Assert.Contains("发生了未知的错误", r.Body);
 			Assert.Contains("<a href=\"FilesUser.aspx?p=2\">返回</a>", r.Body);
+			Assert.Contains("<a href=\"FilesExplorer.aspx\">返回</a>", site.Get(site.NewClient(), "FilesErrInfo.aspx?e=errPath&ref=http%3A%2F%2Fexample.com%2F").Body);
 			Assert.Contains("var errType = \"a\\\"\\x3C/script\\x3E\";", site.Get(site.NewClient(), "FilesErrInfo.aspx?e=a%22%3C/script%3E").Body);
 		}
 
