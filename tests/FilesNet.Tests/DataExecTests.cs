@@ -20,28 +20,17 @@ namespace FilesNet.Tests
 			return file;
 		}
 
-		[Fact]
-		public void OleDbExecWithoutConnectionStringClosesAndTakesANewOne()
+		[Theory]
+		[InlineData("OleDbExec", "provider=microsoft.jet.oledb.4.0;Data Source=")]
+		[InlineData("OdbcExec", "Driver=SQLite3;Database=")]
+		public void ExecWithoutConnectionStringClosesAndTakesANewOne(string kind, string prefix)
 		{
-			var exec = new OleDbExec();
-			exec.ConnectionString = "provider=microsoft.jet.oledb.4.0;Data Source=" + Db("a.db");
+			IDatabaseExec exec = kind == "OleDbExec" ? (IDatabaseExec)new OleDbExec() : new OdbcExec();
+			exec.ConnectionString = prefix + Db("a.db");
 			Assert.True(exec.Open());
 			Assert.True(exec.Close());
 			Assert.False(exec.Opened);
-			exec.ConnectionString = "provider=microsoft.jet.oledb.4.0;Data Source=" + Db("b.db");
-			Assert.True(exec.Open());
-			exec.Dispose();
-		}
-
-		[Fact]
-		public void OdbcExecWithoutConnectionStringClosesAndTakesANewOne()
-		{
-			var exec = new OdbcExec();
-			exec.ConnectionString = "Driver=SQLite3;Database=" + Db("a.db");
-			Assert.True(exec.Open());
-			Assert.True(exec.Close());
-			Assert.False(exec.Opened);
-			exec.ConnectionString = "Driver=SQLite3;Database=" + Db("b.db");
+			exec.ConnectionString = prefix + Db("b.db");
 			Assert.True(exec.Open());
 			var connection = exec.Connection;
 			exec.Dispose();

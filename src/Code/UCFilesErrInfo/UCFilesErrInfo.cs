@@ -37,8 +37,7 @@ namespace RalroZo.FilesNet
 			_RefUrl = Request.QueryString["ref"];
 			if (_RefUrl==null && Request.UrlReferrer!=null)
 				_RefUrl = Request.UrlReferrer.PathAndQuery;
-			Uri refUri;
-			if (_RefUrl!=null && (!Uri.TryCreate(Request.Url, _RefUrl, out refUri) || refUri.GetLeftPart(UriPartial.Authority)!=Request.Url.GetLeftPart(UriPartial.Authority) || _RefUrl.IndexOf('\\')>-1))
+			if (_RefUrl!=null && !IsSiteUrl(_RefUrl))
 				_RefUrl = null;
 
 			//页面执行时间

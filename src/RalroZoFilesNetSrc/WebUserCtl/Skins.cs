@@ -205,6 +205,13 @@ namespace RalroZo.FilesNet
 			FilesSystem.StoreException(e, System.IO.Path.GetFileName(Request.FilePath), Request.HttpMethod);
 		}
 
+		//是否本站的地址：相对地址，或协议、主机和端口都与当前请求相同
+		protected bool IsSiteUrl(string url)
+		{
+			Uri uri;
+			return Uri.TryCreate(Request.Url, url, out uri) && uri.GetLeftPart(UriPartial.Authority)==Request.Url.GetLeftPart(UriPartial.Authority) && url.IndexOf('\\')<0;
+		}
+
 		//取当前目录的虚拟路径，以'/'结尾；无效时返回默认目录
 		protected string GetCurrentPath(string path, string rootDir)
 		{

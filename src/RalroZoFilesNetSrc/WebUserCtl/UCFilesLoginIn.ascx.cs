@@ -33,8 +33,7 @@ namespace RalroZo.FilesNet
 				else
 					refUrl = "FilesExplorer.aspx" ;
 			}
-			Uri refUri ;
-			if( !Uri.TryCreate(Request.Url, refUrl, out refUri) || refUri.GetLeftPart(UriPartial.Authority) != Request.Url.GetLeftPart(UriPartial.Authority) || refUrl.IndexOf('\\') > -1 )
+			if( !IsSiteUrl(refUrl) )
 				refUrl = "FilesExplorer.aspx" ;
 
 			bool bCodeValidate = ConfigurationSettings.AppSettings["EnableLoginCode"] == "1" ;
