@@ -60,30 +60,30 @@ namespace RalroZo.FilesNet
 						if( cDr.Read() ) {
 							if( cDr["SpbUserPwd"].ToString() == FormsAuthentication.HashPasswordForStoringInConfigFile(cUserPwd,"MD5") ) {
 								//写Cookie
-								HttpCookie cookie1 = new HttpCookie("RalroZoFilesNetInfo");
-								cookie1["SpbUserId"] = cDr["SpbUserID"].ToString() ;
-								cookie1["SpbUserPwd"] = cDr["SpbUserPwd"].ToString();
-								cookie1.HttpOnly = true ;
-								Response.Cookies.Add(cookie1);
+								HttpCookie cookie = new HttpCookie("RalroZoFilesNetInfo");
+								cookie["SpbUserId"] = cDr["SpbUserID"].ToString() ;
+								cookie["SpbUserPwd"] = cDr["SpbUserPwd"].ToString();
+								cookie.HttpOnly = true ;
+								Response.Cookies.Add(cookie);
 
-								NameValueCollection cTm = new NameValueCollection() ;
-								cTm["SpbUserID"] = cDr["SpbUserID"].ToString() ;
-								cTm["SpbUserPwd"] = cDr["SpbUserPwd"].ToString();
-								cTm["SpbUserGrade"] = cDr["SpbUserGrade"].ToString() ;
-								cTm["UserFileType"] = cDr["UserFileType"].ToString() ;
-								cTm["UserRootDir"] = ( cDr.GetInt32(2) == 1 ? "/" : cDr["UserRootDir"].ToString().ToLower() );
-								cTm["UserDefaultDir"] = cDr["UserDefaultDir"].ToString().ToLower();
-								if( cTm["UserDefaultDir"].IndexOf(cTm["UserRootDir"]) != 0 )
-									cTm["UserDefaultDir"] = cTm["UserRootDir"] ;
-								cTm["UserMaxFileSize"] = cDr["UserMaxFileSize"].ToString();
-								cTm["UserDirPageSize"] = cDr["UserDirPageSize"].ToString();
-								cTm["UserFilePageSize"] = cDr["UserFilePageSize"].ToString();
+								NameValueCollection cUserInfo = new NameValueCollection() ;
+								cUserInfo["SpbUserID"] = cDr["SpbUserID"].ToString() ;
+								cUserInfo["SpbUserPwd"] = cDr["SpbUserPwd"].ToString();
+								cUserInfo["SpbUserGrade"] = cDr["SpbUserGrade"].ToString() ;
+								cUserInfo["UserFileType"] = cDr["UserFileType"].ToString() ;
+								cUserInfo["UserRootDir"] = ( cDr.GetInt32(2) == 1 ? "/" : cDr["UserRootDir"].ToString().ToLower() );
+								cUserInfo["UserDefaultDir"] = cDr["UserDefaultDir"].ToString().ToLower();
+								if( cUserInfo["UserDefaultDir"].IndexOf(cUserInfo["UserRootDir"]) != 0 )
+									cUserInfo["UserDefaultDir"] = cUserInfo["UserRootDir"] ;
+								cUserInfo["UserMaxFileSize"] = cDr["UserMaxFileSize"].ToString();
+								cUserInfo["UserDirPageSize"] = cDr["UserDirPageSize"].ToString();
+								cUserInfo["UserFilePageSize"] = cDr["UserFilePageSize"].ToString();
 							
 								cDr.Close();
 								DisposeConn();
-								Session["FilesUserInfo"] =  cTm;
+								Session["FilesUserInfo"] =  cUserInfo;
 								if( RefUrl == "" || RefUrl == "FilesExplorer.aspx" )
-									refUrl = "FilesExplorer.aspx?path=" + Str.UrlEnc(cTm["UserDefaultDir"]);
+									refUrl = "FilesExplorer.aspx?path=" + Str.UrlEnc(cUserInfo["UserDefaultDir"]);
 								Response.Redirect( RefUrl );
 							}
 							else

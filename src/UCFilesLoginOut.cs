@@ -37,9 +37,9 @@ namespace RalroZo.FilesNet
 			Application.UnLock();
 
 			if( Request.Cookies["RalroZoFilesNetInfo"] != null ) {
-				HttpCookie cookie1 = new HttpCookie("RalroZoFilesNetInfo");
-				cookie1.Expires = DateTime.Now ;
-				Response.Cookies.Add(cookie1);
+				HttpCookie cookie = new HttpCookie("RalroZoFilesNetInfo");
+				cookie.Expires = DateTime.Now ;
+				Response.Cookies.Add(cookie);
 			}
 		}
 	}

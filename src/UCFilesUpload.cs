@@ -223,17 +223,17 @@ public class UCFilesUpload : Skins
 			if (bRarExtract)
 				_oProcess.Dispose();
 
-			Control _oFormUpload = this.FindControl("upFilesInfo");
-			if (_oFormUpload is Repeater)
+			Control _oUpFilesInfo = this.FindControl("upFilesInfo");
+			if (_oUpFilesInfo is Repeater)
 			{
-				Repeater _oRepeater = (Repeater)_oFormUpload;
+				Repeater _oRepeater = (Repeater)_oUpFilesInfo;
 				_oRepeater.DataSource=oDTable;
 				_oRepeater.DataBind();
 			}
-			Control _oUpFilesInfo = this.FindControl("formUpload");
-			if (_oUpFilesInfo != null)
+			Control _oFormUpload = this.FindControl("formUpload");
+			if (_oFormUpload != null)
 			{
-				_oUpFilesInfo.Visible=false;
+				_oFormUpload.Visible=false;
 			}
 		}
 		else
