@@ -5,7 +5,7 @@ using System.Collections.Specialized;
 namespace RalroZo.FilesNet
 {
 	/// <summary>
-	///		RalroZo.FilesNet 的摘要说明。
+	///		FilesPage 的摘要说明。
 	/// </summary>
 	public class FilesPage : System.Web.UI.Page
 	{
@@ -167,7 +167,7 @@ namespace RalroZo.FilesNet
 				Length-=StartPos;
 				while (Length>0){
 					if (Response.IsClientConnected){
-						fetchLen=hoStream.Read(curRead,0,10240);
+						fetchLen=hoStream.Read(curRead,0,curRead.Length);
 						Response.OutputStream.Write(curRead,0,fetchLen);
 						Response.Flush();
 						curRead=new byte[10240];

@@ -52,8 +52,8 @@ namespace RalroZo.FilesNet
 		{
 			rnd=new Random();
 			int num=Math.Min(9,Math.Max(Skins.Str.Fix(Request.QueryString["n"],0),2));	//数字位数[2-9]
-			long FtColor=System.Convert.ToInt64(Math.Min(4294967295,Math.Max(Skins.Str.CDbl(Request.QueryString["ftcolor"],0),0)));
-			long BgColor=System.Convert.ToInt64(Math.Min(4294967295,Math.Max(Skins.Str.CDbl(Request.QueryString["bgcolor"],4294967295),0)));
+			long FtColor=System.Convert.ToInt64(Math.Min(uint.MaxValue,Math.Max(Skins.Str.CDbl(Request.QueryString["ftcolor"],0),0)));
+			long BgColor=System.Convert.ToInt64(Math.Min(uint.MaxValue,Math.Max(Skins.Str.CDbl(Request.QueryString["bgcolor"],4294967295),0)));
 			int min=System.Convert.ToInt32(Math.Pow(10,(num-1)));
 			int max=System.Convert.ToInt32(Math.Pow(10,num)-1);
 			int fontSize=System.Convert.ToInt32(num*7.2)+5;	//ASCII五号字体，对应像素7.2，额外分配5

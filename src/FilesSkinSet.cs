@@ -20,7 +20,7 @@ namespace RalroZo.FilesNet
 		protected void Page_Load(object sender, EventArgs e)
 		{
 			for(;Request.QueryString["act"]!=null;){
-				if(string.IsInterned(Request.QueryString["act"])=="setSkin"){ //切换皮肤
+				if(Request.QueryString["act"]=="setSkin"){ //切换皮肤
 					int skinId=Math.Max(Skins.Str.Fix(Request.QueryString["id"],0),0);
 					string []arrSkin=System.Configuration.ConfigurationSettings.AppSettings["FilesSkins"].Split(';');
 					skinId=Math.Min(skinId,arrSkin.GetUpperBound(0)); //选择的皮肤不存在

@@ -111,7 +111,7 @@ public class UCFilesOper : Skins
                         try
                         {
                             FileAttributes _oFileAttributes = File.GetAttributes(m_SourcePath);
-							if (((int)_oFileAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+							if ((_oFileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 							{
 								File.SetAttributes(m_SourcePath, _oFileAttributes^FileAttributes.ReadOnly);
 							}
@@ -133,7 +133,7 @@ public class UCFilesOper : Skins
                         try
                         {
                             FileAttributes _DirAttributes = _oDirectoryInfo.Attributes;
-							if (((int)_DirAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+							if ((_DirAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 							{
 								_oDirectoryInfo.Attributes = _DirAttributes^FileAttributes.ReadOnly;
 							}
@@ -214,7 +214,7 @@ public class UCFilesOper : Skins
                         try
                         {
 							FileAttributes _DirAttributes = _oDirectoryInfo.Attributes;
-							if (((int)_DirAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+							if ((_DirAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 							{
 								_oDirectoryInfo.Attributes = _DirAttributes^FileAttributes.ReadOnly;
 								_SetReadOnly = true;
@@ -252,7 +252,7 @@ public class UCFilesOper : Skins
                         try
                         {
 							FileAttributes _DirAttributes = _oDirectoryInfo.Attributes;
-							if (((int)_DirAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+							if ((_DirAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 							{
 								_oDirectoryInfo.Attributes = _DirAttributes^FileAttributes.ReadOnly;
 								_SetReadOnly = true;
@@ -436,7 +436,7 @@ public class UCFilesOper : Skins
                                         if (_oDirectoryInfo.Exists)
                                         {
                                             FileAttributes _DirAttributes = _oDirectoryInfo.Attributes;
-											if (((int)_DirAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+											if ((_DirAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 											{
 												_oDirectoryInfo.Attributes = _DirAttributes^FileAttributes.ReadOnly;
 											}
@@ -463,10 +463,10 @@ public class UCFilesOper : Skins
                                     try
                                     {
                                         m_SourcePath = Request.MapPath(m_CurPath+_sSubFileSource[i].Replace("ec",",").Replace("es","e"));
-                                        FileAttributes _DirAttributes = File.GetAttributes(m_SourcePath);
-										if (((int)_DirAttributes & (int)FileAttributes.ReadOnly) == (int)FileAttributes.ReadOnly)
+                                        FileAttributes _oFileAttributes = File.GetAttributes(m_SourcePath);
+										if ((_oFileAttributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 										{
-											File.SetAttributes(m_SourcePath, _DirAttributes^FileAttributes.ReadOnly);
+											File.SetAttributes(m_SourcePath, _oFileAttributes^FileAttributes.ReadOnly);
 										}
                                         try
                                         {

@@ -153,7 +153,7 @@ namespace RalroZo.FilesNet
 			_UserFileType = Request.Form["UserFileType"]==null? "*" : Request.Form["UserFileType"].Trim();
 			_UserRootDir = Request.Form["UserRootDir"]==null? "" : Request.Form["UserRootDir"].Trim();
 			_UserDefaultDir = Request.Form["UserDefaultDir"]==null? "" : Request.Form["UserDefaultDir"].Trim();
-			_UserMaxFileSize = (int)Math.Min(Str.CDbl(Request.Form["MaxFileSize"],200)*1024,0x7FFFFFFF);
+			_UserMaxFileSize = (int)Math.Min(Str.CDbl(Request.Form["MaxFileSize"],200)*1024,int.MaxValue);
 			_UserDirPageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["DirPageSize"],20)));
 			_UserFilePageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["FilePageSize"],20)));
 

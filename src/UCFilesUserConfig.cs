@@ -177,7 +177,7 @@ namespace RalroZo.FilesNet
 				_UserFileType = Request.Form["UserFileType"]==null? "*" : Request.Form["UserFileType"];
 				_UserRootDir = Request.Form["UserRootDir"]==null? "" : Request.Form["UserRootDir"].Trim();
 				_UserDefaultDir = Request.Form["UserDefaultDir"]==null? "" : Request.Form["UserDefaultDir"];
-				_UserMaxFileSize = (int)Math.Min(Str.CDbl(Request.Form["MaxFileSize"],0)*1024,0x7FFFFFFF);
+				_UserMaxFileSize = (int)Math.Min(Str.CDbl(Request.Form["MaxFileSize"],0)*1024,int.MaxValue);
 				_UserDirPageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["DirPageSize"],20)));
 				_UserFilePageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["FilePageSize"],20)));
 				
@@ -280,7 +280,7 @@ namespace RalroZo.FilesNet
 						_UserDirPageSize = oReader.GetInt32(6);
 						_UserFilePageSize = oReader.GetInt32(7);
 						oReader.Close();
-						((IDisposable)oReader).Dispose();
+						oReader.Dispose();
 						DisposeConn();
 
 						//修改控件显示
@@ -291,7 +291,7 @@ namespace RalroZo.FilesNet
 					{
 						//数据不存在
 						oReader.Close();
-						((IDisposable)oReader).Dispose();
+						oReader.Dispose();
 						DisposeConn();
 						ShowErrorInfo("userNotExist");
 					}
