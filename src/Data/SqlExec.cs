@@ -48,7 +48,7 @@ namespace RalroZo.FilesNet.Data
         //数据库适配器
         private SqlDataAdapter dataAdapter = null;
 
-        //数据库反转对象
+        //数据库事务对象
         private SqlTransaction transaction = null;
 
 		//是否已经开始transaction
@@ -182,7 +182,7 @@ namespace RalroZo.FilesNet.Data
         {
             get
             {
-                return (DbDataAdapter)DataAdapter;
+                return DataAdapter;
             }
         }
 
@@ -262,7 +262,7 @@ namespace RalroZo.FilesNet.Data
         {
             get
             {
-                return (IDataParameterCollection)Parameters;
+                return Parameters;
             }
         }
 
@@ -535,7 +535,7 @@ namespace RalroZo.FilesNet.Data
                 }
                 else
                 {
-                    ((DbDataAdapter)dataAdapter).Fill(dataSet, tableName);
+                    dataAdapter.Fill(dataSet, tableName);
                 }
                 execResult = true;
             }
