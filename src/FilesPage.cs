@@ -154,8 +154,6 @@ namespace RalroZo.FilesNet
 					Response.StatusCode = 206;
 					string Range = Request.Headers["Range"].Replace("bytes=","");
 					StartPos = Range.IndexOf("-")>0 ? long.Parse(Range.Substring(0,Range.IndexOf("-"))) : Math.Max(0,Length-long.Parse(Range.Substring(1)));
-				}
-				if (Request.Headers["Range"] != null){
 					Response.AddHeader("Content-Range","bytes "+StartPos.ToString()+"-"+(Length-1).ToString()+"/" + Length.ToString());
 				}
 				Response.AddHeader("Content-Length",(Length-StartPos).ToString());
