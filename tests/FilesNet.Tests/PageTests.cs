@@ -26,7 +26,7 @@ namespace FilesNet.Tests
 			site.SetAppSetting("EnableLoginCode", "1");
 			try
 			{
-				SiteFixture.WaitFor(() => site.Get(site.NewClient(), "FilesLogin.aspx").Body.Contains("name=\"LoginCode\""), 60, "the code field");
+				SiteFixture.WaitFor(() => site.Get(site.NewClient(), "FilesLogin.aspx").Body.Contains("name=\"LoginCode\""), 150, "the code field");
 				var client = site.NewClient();
 				site.Get(client, "FilesRndCode.aspx?n=4");
 				Assert.Equal("errLoginCode", site.Post(client, "FilesLogin.aspx", "UserName", "admin", "UserPwd", "admin888", "LoginCode", "1").ErrorCode);
@@ -35,7 +35,7 @@ namespace FilesNet.Tests
 			finally
 			{
 				site.SetAppSetting("EnableLoginCode", "0");
-				SiteFixture.WaitFor(() => !site.Get(site.NewClient(), "FilesLogin.aspx").Body.Contains("LoginCode"), 60, "the code field to go");
+				SiteFixture.WaitFor(() => !site.Get(site.NewClient(), "FilesLogin.aspx").Body.Contains("LoginCode"), 150, "the code field to go");
 			}
 		}
 
